@@ -29,14 +29,14 @@ namespace ThunderboltService
             this.CanHandleSessionChangeEvent = true;
             m_controlCenterEventLauncher = new ControlCenterEventLauncher(log);
 
-            // Each named driver event maps to one control-center event name. All four share one
-            // launcher.
+            // Each named driver event maps to one control-center event name, but the mismatch
+            // event names each mismatched device. All four share one launcher.
             m_eventRedirectors.Add(new DriverEventToControlCenterEvent(@"Global\TBT_EVT_DEV_CONNECTED", m_controlCenterEventLauncher,
                  _deviceConnectedEventName, log));
             m_eventRedirectors.Add(new DriverEventToControlCenterEvent(@"Global\TBT_EVT_CONTROLLER_IN_SAFE_MODE", m_controlCenterEventLauncher,
                  _hostControllerInSafeModeEventName, log));
-            m_eventRedirectors.Add(new DriverEventToControlCenterEvent(@"Global\TBT_EVT_END_POINT_SECURITY_LEVEL_MISMATCH", m_controlCenterEventLauncher,
-                 _deviceSecurityLevelMismatch, log));
+            m_eventRedirectors.Add(new DeviceSecurityLevelMismatchEventProcessor(@"Global\TBT_EVT_END_POINT_SECURITY_LEVEL_MISMATCH", m_controlCenterEventLauncher,
+                 log));
             m_eventRedirectors.Add(new DriverEventToControlCenterEvent(@"Global\TBT_EVT_DEV_REJECTED_SL4", m_controlCenterEventLauncher,
                  _deviceRejectedSL4EventName, log));
         }
