@@ -44,13 +44,14 @@ int WTSQueryUserToken(uint32_t sessionId, void **token)
     return 1;
 }
 
-/* Prints the UTF-16 command line as UTF-8. */
+/* Prints the UTF-16 command line as UTF-8, as one line while the service's threads call it at once. */
 int CreateProcessAsUserW(void *token, const uint16_t *applicationName, const uint16_t *commandLine,
                          void *processAttributes, void *threadAttributes, int inheritHandles,
                          uint32_t creationFlags, void *environment, const uint16_t *currentDirectory,
                          void *startupInfo, PROCESS_INFORMATION *processInformation)
 {
     static uint32_t lastProcessId = 1000;
+    flockfile(stdout);
     fputs("CreateProcessAsUser ", stdout);
     for (const uint16_t *c = commandLine; *c; c++)
     {
@@ -65,6 +66,7 @@ int CreateProcessAsUserW(void *token, const uint16_t *applicationName, const uin
     fflush(stdout);
     processInformation->processId = ++lastProcessId;
     processInformation->threadId = lastProcessId;
+    funlockfile(stdout);
     processInformation->process = (void *)(uintptr_t)processInformation->processId;
     processInformation->thread = (void *)(uintptr_t)(processInformation->processId + 1);
     return 1;
