@@ -1,6 +1,7 @@
 namespace ThunderboltService
 {
     using System;
+    using System.Text.RegularExpressions;
 
     /// <summary>
     /// Control center calls this class to launch predefined events 
@@ -41,7 +42,7 @@ namespace ThunderboltService
             {
                 string controlCenterExec = Environment.GetFolderPath(Environment.SpecialFolder.Windows)
                                            + @"\TbtControlCenterToastLauncher.exe";
-                string powerShellCommand = @"SendToastService AppUp.ThunderboltControlCenter_8j3eq9eme6ctt " + key + " " + value;
+                string powerShellCommand = @"SendToastService AppUp.ThunderboltControlCenter_8j3eq9eme6ctt " + QuoteArgument(key) + " " + QuoteArgument(value);
 
                 string cmd = controlCenterExec + " " + powerShellCommand;
                 // The command is logged before the launch, so it appears in the log even when the
@@ -55,6 +56,23 @@ namespace ThunderboltService
             {
                 this.log.LogErr("Failed to launch command line process with exception " + ex.ToString());
             }
+        }
+
+        /// <summary>
+        /// Quotes an argument that holds spaces or quote marks, so that the launched process reads
+        /// it back whole by the Windows command line rules; any other argument is left as it is.
+        /// </summary>
+        /// <param name="argument">The argument to pass.</param>
+        /// <returns>The argument as it goes into the command line.</returns>
+        private static string QuoteArgument(string argument)
+        {
+            if (argument.Length > 0 && argument.IndexOfAny(new[] { ' ', '\t', '\n', '\v', '"' }) < 0)
+            {
+                return argument;
+            }
+            // Backslashes before a quote mark, or before the closing quote, are doubled.
+            string escaped = Regex.Replace(argument, @"(\\*)""", @"$1$1\""");
+            return "\"" + Regex.Replace(escaped, @"(\\+)\z", "$1$1") + "\"";
         }
     }
 }

@@ -35,9 +35,9 @@ namespace ThunderboltService
                             // A mismatched device lacking either name is not reported.
                             if (endnode.modelName.Valid && endnode.vendorName.Valid)
                             {
-                                // Vendor Acme and model Dock give "Acme, Dock" with the quote
-                                // marks included.
-                                var deviceName = "\"" + endnode.vendorName.Value + ", " + endnode.modelName.Value + "\"";
+                                // Vendor Acme and model Dock give "Acme, Dock"; the launcher
+                                // quotes it as one argument.
+                                var deviceName = endnode.vendorName.Value + ", " + endnode.modelName.Value;
                                             
                                 //Launch ControlHost event handler.
                                 m_launcher.Launch("DeviceSecurityLevelMismatch", deviceName);

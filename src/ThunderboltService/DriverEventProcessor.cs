@@ -37,7 +37,6 @@ namespace ThunderboltService
             if (!m_threadRunning)
             {
                 log.LogInfo("Starting the " + m_driverEvent + " event processor");
-                m_threadRunning = true;
                 // Despite the variable names, the rule grants full control to built-in
                 // Administrators only.
                 var everyoneSid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
@@ -46,6 +45,7 @@ namespace ThunderboltService
                 everyoneSecurity.AddAccessRule(everyoneRule);
                 bool wasEventHandleCreated;
                 m_driverEventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, m_driverEvent, out wasEventHandleCreated, everyoneSecurity);
+                m_threadRunning = true;
                 m_thread = new Thread(() =>
                 {
                     while (m_threadRunning)

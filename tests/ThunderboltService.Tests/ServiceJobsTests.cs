@@ -37,11 +37,13 @@ namespace ThunderboltService.Tests
                 "endpoint security=SecureConnect; vendor=Acme; model=Hub",
                 "endpoint security=1; vendor=Acme",
                 "endpoint vendor=Acme; model=Drive",
-                "endpoint security=1; vendor=Acme; model=Dock");
+                "endpoint security=1; vendor=Acme; model=Dock",
+                "endpoint security=1; vendor=Acme \"Pro\"; model=Dock 2");
             service.Send("signal TBT_EVT_END_POINT_SECURITY_LEVEL_MISMATCH");
-            service.WaitForToasts(1);
+            service.WaitForToasts(2);
             service.Stop();
-            Assert.Equal(new[] { "DeviceSecurityLevelMismatch \"Acme, Dock\"" }, service.Toasts);
+            Assert.Equal(new[] { "DeviceSecurityLevelMismatch \"Acme, Dock\"", "DeviceSecurityLevelMismatch \"Acme \\\"Pro\\\", Dock 2\"" },
+                service.Toasts);
         }
 
         [Fact]
