@@ -59,8 +59,9 @@ namespace ThunderboltService
         }
 
         /// <summary>
-        /// Quotes an argument that holds spaces or quote marks, so that the launched process reads
-        /// it back whole by the Windows command line rules; any other argument is left as it is.
+        /// Quotes an argument that is empty or holds white space or quote marks, so that the launched
+        /// process reads it back whole by the Windows command line rules; any other argument is left
+        /// as it is.
         /// </summary>
         /// <param name="argument">The argument to pass.</param>
         /// <returns>The argument as it goes into the command line.</returns>
