@@ -37,14 +37,12 @@ namespace ThunderboltService
             if (!m_threadRunning)
             {
                 log.LogInfo("Starting the " + m_driverEvent + " event processor");
-                // Despite the variable names, the rule grants full control to built-in
-                // Administrators only.
-                var everyoneSid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
-                var everyoneRule = new EventWaitHandleAccessRule(everyoneSid, EventWaitHandleRights.FullControl, AccessControlType.Allow);
-                var everyoneSecurity = new EventWaitHandleSecurity();
-                everyoneSecurity.AddAccessRule(everyoneRule);
+                var administratorsSid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
+                var administratorsRule = new EventWaitHandleAccessRule(administratorsSid, EventWaitHandleRights.FullControl, AccessControlType.Allow);
+                var administratorsSecurity = new EventWaitHandleSecurity();
+                administratorsSecurity.AddAccessRule(administratorsRule);
                 bool wasEventHandleCreated;
-                m_driverEventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, m_driverEvent, out wasEventHandleCreated, everyoneSecurity);
+                m_driverEventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, m_driverEvent, out wasEventHandleCreated, administratorsSecurity);
                 m_threadRunning = true;
                 m_thread = new Thread(() =>
                 {
