@@ -42,9 +42,9 @@ namespace ThunderboltService
             {
                 string controlCenterExec = Environment.GetFolderPath(Environment.SpecialFolder.Windows)
                                            + @"\TbtControlCenterToastLauncher.exe";
-                string powerShellCommand = @"SendToastService AppUp.ThunderboltControlCenter_8j3eq9eme6ctt " + QuoteArgument(key) + " " + QuoteArgument(value);
+                string launcherArguments = @"SendToastService AppUp.ThunderboltControlCenter_8j3eq9eme6ctt " + QuoteArgument(key) + " " + QuoteArgument(value);
 
-                string cmd = controlCenterExec + " " + powerShellCommand;
+                string cmd = controlCenterExec + " " + launcherArguments;
                 // The command is logged before the launch, so it appears in the log even when the
                 // launch fails.
                 this.log.LogInfo("sending command - " + cmd);
